@@ -91,12 +91,12 @@ namespace torneTec.EIF.Importer.System
                 {
                     if (handle.Get<IFMessages>() == null)
                     {
-                        IFMessages defaultMessages = torneTec.EIF.Messages.Definitions.Interfaces.IFMessagesDefault;
+                        IFMessages defaultMessages = new torneTec.EIF.Messages.Definitions.Interfaces.IFMessagesDefault();
                     }
 
                     // get interface with IFMessagesProgress to be able to add messages concerning the progress
                     IFMessagesProgress iMessagesProgress = (handle.Get<IFMessagesProgress>() ??
-                                                            torneTec.EIF.Messages.Definitions.Interfaces.IFMessagesProgressDefault);
+                                                            new torneTec.EIF.Messages.Definitions.Interfaces.IFMessagesProgressDefault());
 
                     // get progress handle / identifier of messages which should belong together in GUI
                     int MessagesProgressHandle =
@@ -153,11 +153,11 @@ namespace torneTec.EIF.Importer.System
                     IFUndoRedo iUndoRedo = Object.GetInterface<IFUndoRedo>(undoRedoHelperObject);
                     #endregion
                     // get interface with IFMessages to be able to add messages
-                    messages = (handle.Get<IFMessages>() ?? torneTec.EIF.Messages.Definitions.Interfaces.IFMessagesDefault);
+                    messages = (handle.Get<IFMessages>() ?? new torneTec.EIF.Messages.Definitions.Interfaces.IFMessagesDefault());
 
                     // get interface with IFMessagesProgress to be able to add messages concerning the progress
                     IFMessagesProgress iMessagesProgress = (handle.Get<IFMessagesProgress>() ??
-                                                            torneTec.EIF.Messages.Definitions.Interfaces.IFMessagesProgressDefault);
+                                                            new torneTec.EIF.Messages.Definitions.Interfaces.IFMessagesProgressDefault());
                     
                     // get progress handle / identifier of messages which should belong together in GUI
                     int MessagesProgressHandle = 
