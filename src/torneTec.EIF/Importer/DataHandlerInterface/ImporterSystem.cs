@@ -588,7 +588,7 @@ namespace torneTec.EIF.Importer.System
 
             // relation accessor needed for every defined segment
             IRelationAccessor iRelSegment =
-                Access.DataAspect.GetRelationAccessor("torneTec_EIF_Segment", handle);
+                Access.DataAspect.GetRelationAccessor("torneTec_EIF_Datahandler_Segment", handle);
 
             handle.Add(typeof(IGenerator<IObjectBase>), iGenSegment);
             handle.Add(typeof(IRelationAccessor), iRelSegment);
@@ -618,7 +618,7 @@ namespace torneTec.EIF.Importer.System
                 Access.DataAspect.GetGenerator<IObjectBase>("torneTec_EIF_Symbol");
 
             IRelationAccessor iRelSymbol =
-                Access.DataAspect.GetRelationAccessor("torneTec_EIF_Symbol", handle);
+                Access.DataAspect.GetRelationAccessor("torneTec_EIF_Datahandler_Symbol", handle);
 
             // add generator and relation accessor to data store
             handle.Add(typeof(IGenerator<IObjectBase>), iGenSymbol);
@@ -731,7 +731,7 @@ namespace torneTec.EIF.Importer.System
                 (Access.DataAspect.GetGenerator<IObjectBase>("torneTec_EIF_Datahandler_SWModule_Actions", handle, flags));
 
             IRelationAccessor iRelAction =
-                Access.DataAspect.GetRelationAccessor("torneTec_EIF_SWModule_Actions", handle);
+                Access.DataAspect.GetRelationAccessor("torneTec_EIF_Datahandler_SWModule_Actions", handle);
 
             handle.Add(typeof(IGenerator<IObjectBase>), iGenAction);
             handle.Add(typeof(IRelationAccessor), iRelAction);
