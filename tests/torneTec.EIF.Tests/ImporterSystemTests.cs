@@ -99,7 +99,7 @@ namespace torneTec.EIF.Tests
         [Fact]
         public void ModuleWithoutItsTargetSystemUsesItsOwnSymbols()
         {
-            Import(Write("module.xml", "module.xml", "DemoBoard", "OtherBoard"));
+            Import("system.xml", Write("module.xml", "module.xml", "DemoBoard", "OtherBoard"));
 
             Assert.Single(Children("torneTec_EIF_Datahandler_SWModule_Occurrence", TopNode("torneTec_EIF_Datahandler_SWModule"), "Target"));
             Assert.Contains("following 1 (50%) out of 2 symbols:   \r\nunused_helper", console);
