@@ -204,8 +204,9 @@ namespace torneTec.EIF.Datamanager
                     }
                     sources = new List<IObjectBase>();
                     first = Number(memory, "Address");
+                    last = End(memory);
                 }
-                last = Math.Max(sources.Count == 0 ? 0 : last, End(memory));
+                last = Math.Max(last, End(memory));
                 sources.Add(memory);
             }
             if (sources.Count > 0)
