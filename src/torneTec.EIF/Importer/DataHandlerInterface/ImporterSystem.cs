@@ -397,10 +397,10 @@ namespace torneTec.EIF.Importer.System
                         sWatch.Start();
 
                         // generate opcodes
-                        var CurrentOpcodeParserNew =
+                        var GeneratedOpcodes =
                             iGenOpcodeParser.GenerateMultiple(0);
                         IRelationAccessor CopiedOpcode =
-                            new TopNodesAccessorConstant(CurrentOpcodeParserNew);
+                            new TopNodesAccessorConstant(GeneratedOpcodes);
                         argument.Add("torneTec_EIF_Datahandler_Opcode", typeof(IRelationAccessor), CopiedOpcode);
 
                         // generate occurrence
@@ -416,11 +416,11 @@ namespace torneTec.EIF.Importer.System
 
                         var iDatAddress = (handle.Get<IDataAccessor<ulong>>("Address") ?? Access.DataAspect.GetDataAccessor<ulong>("Address"));
 
-                        var MismatchesList = argument.Get<IRelationAccessor>("torneTec_EIF_Datahandler_Symbol").TopNodes.Select(o => iDatAddress.GetValue(o));
+                        var SymbolAddresses = argument.Get<IRelationAccessor>("torneTec_EIF_Datahandler_Symbol").TopNodes.Select(o => iDatAddress.GetValue(o));
 
-                        var CurOccParser =
+                        var GeneratedOccurrences =
                             iGenOccurrenceParser.GenerateMultiple(
-                                0, CurrentOpcodeParserNew, MismatchesList);
+                                0, GeneratedOpcodes, SymbolAddresses);
 
                         #region Create the occurrences
 
@@ -436,13 +436,13 @@ namespace torneTec.EIF.Importer.System
                         IRelationAccessor iRelationOpcode = (argument.Get<IRelationAccessor>("torneTec_EIF_Datahandler_Opcode") ?? Access.DataAspect.GetRelationAccessor("torneTec_EIF_Datahandler_Opcode", argument));
 
                         // get relation occurrence
-                        IRelationAccessor iReltOccurrence = argument.Get<IRelationAccessor>("torneTec_EIF_Datahandler_SWModule_Occurrence") ?? Access.DataAspect.GetRelationAccessor("torneTec_EIF_Datahandler_SWModule_Occurrence", argument);
+                        IRelationAccessor iRelationOccurrence = argument.Get<IRelationAccessor>("torneTec_EIF_Datahandler_SWModule_Occurrence") ?? Access.DataAspect.GetRelationAccessor("torneTec_EIF_Datahandler_SWModule_Occurrence", argument);
 
                         // add relation to opcode datahandler
-                        iRelationOpcode.Add(CurrentOpcodeParserNew, thisSWModule);
+                        iRelationOpcode.Add(GeneratedOpcodes, thisSWModule);
 
                         // add parent child relationship
-                        iReltOccurrence.Add(CurOccParser, thisSWModule);
+                        iRelationOccurrence.Add(GeneratedOccurrences, thisSWModule);
 
                         sWatch.Stop();
                         messages.AddMessage(
@@ -453,46 +453,44 @@ namespace torneTec.EIF.Importer.System
                         #endregion
                         #region AddressMaps {
 
-                        var isAddOnCode = Access.DataAspect.GetDataAccessor<bool>("IsAddOnCode");
-                        var SWModuleTmp = argument.Get<IObjectBase>();
+                        var iDatIsAddOnCode = Access.DataAspect.GetDataAccessor<bool>("IsAddOnCode");
 
-                        if (!isAddOnCode.GetValue(SWModuleTmp))
+                        if (!iDatIsAddOnCode.GetValue(thisSWModule))
                         {
-                            var DataKernelTmp = handle.Get<Access>("DataKernel");
                             var Symbols = argument.Get<IRelationAccessor>("torneTec_EIF_Datahandler_Symbol") ?? Access.DataAspect.GetRelationAccessor("torneTec_EIF_Datahandler_Symbol", argument);
 
-                            var RelAccSymbolInverse = DataKernelTmp.DataAspect.GetRelationAccessor(
+                            var RelAccSymbolInverse = handle.Get<Access>("DataKernel").DataAspect.GetRelationAccessor(
                                 "torneTec_EIF_AddressableInverse"
                             );
 
                             IFMessages MessageInterface = Object.GetInterface<IFMessages>(Appl_Root);
 
-                            UInt32 AMNoref = 0;
-                            UInt32 AMAll = 0;
+                            UInt32 UnreferencedCount = 0;
+                            UInt32 SymbolCount = 0;
 
                             global::System.Text.StringBuilder StrBuild =
                                 new global::System.Text.StringBuilder();
 
-                            foreach (var symi in Symbols.TopNodes)
+                            foreach (var symbol in Symbols.TopNodes)
                             {
-                                AMAll++;
-                                if (!RelAccSymbolInverse.Children(symi).Any())
+                                SymbolCount++;
+                                if (!RelAccSymbolInverse.Children(symbol).Any())
                                 {
                                     StrBuild.Append("  \r\n");
-                                    StrBuild.Append(iDatName.GetValue(symi));
-                                    AMNoref++;
+                                    StrBuild.Append(iDatName.GetValue(symbol));
+                                    UnreferencedCount++;
                                 }
                             }
 
-                            if (AMNoref != 0)
+                            if (UnreferencedCount != 0)
                             {
-                                UInt32 Percentage = ((AMNoref * 100) / AMAll);
+                                UInt32 Percentage = ((UnreferencedCount * 100) / SymbolCount);
                                 MessageInterface.AddMessage(
                                     MessageType.Warning, "Importer.System", null,
                                     "The parser did not find any references within the imported Software Module for the following {0} ({1}%) out of {2} symbols: {3}",
-                                    AMNoref.ToString(),
+                                    UnreferencedCount.ToString(),
                                     Percentage.ToString(),
-                                    AMAll.ToString(),
+                                    SymbolCount.ToString(),
                                     StrBuild
                                 );
                             }
