@@ -451,7 +451,7 @@ namespace torneTec.EIF.Importer.System
                             sWatch.ElapsedMilliseconds);
 
                         #endregion
-                        #region AddressMaps {
+                        #region AddressMaps
 
                         var iDatIsAddOnCode = Access.DataAspect.GetDataAccessor<bool>("IsAddOnCode");
 
@@ -649,15 +649,14 @@ namespace torneTec.EIF.Importer.System
                         XmlElement xe = (XmlElement)args[0];
                         return
                         new Quadruple<string, IList, int, IList>("torneTec_EIF_Datahandler_" + xe.SelectSingleNode("EntityType").InnerText,
-                                    (IList)InitParam,
+                                    InitParam,
                                     n,
                                     args);
                     })
                 );
             }
 
-            IGenerator<IObjectBase> CurrentOpcodeParser = null;
-            CurrentOpcodeParser = Access.DataAspect.GetGenerator<IObjectBase>(
+            IGenerator<IObjectBase> iGenOccurrenceIterating = Access.DataAspect.GetGenerator<IObjectBase>(
                 "torneTec_EIF_Iterating",
                 new Func<int, IList, IEnumerable>((n, args) =>
                 {
@@ -665,10 +664,10 @@ namespace torneTec.EIF.Importer.System
                 }),
                 new Func<int, IList, object, int, Pair<int, IList>>((n, args, currentObj, count) =>
                 {
-                    List<object> Param_ = new List<object>();
-                    Param_.Add(currentObj);
+                    List<object> Param = new List<object>();
+                    Param.Add(currentObj);
 
-                    return new Pair<int, IList>(1, (IList)Param_);
+                    return new Pair<int, IList>(1, Param);
                 }),
                 iGenOccurrence);
 
@@ -686,23 +685,23 @@ namespace torneTec.EIF.Importer.System
 
             handle.Add(
                 "torneTec_EIF_Datahandler_SWModule_Occurrence", typeof(IGenerator<IObjectBase>),
-                CurrentOpcodeParser
+                iGenOccurrenceIterating
             );
 
-            var OccGenerated = CurrentOpcodeParser.GenerateMultiple(0,
+            var OccGenerated = iGenOccurrenceIterating.GenerateMultiple(0,
                 xDoc.SelectNodes("//torneTec/EIF/Occurrence")
                 );
             if (OccGenerated.Any())
             {
                 var CurrentSWModule = handle.Get<IObjectBase>();
-                var OccInv = Access.DataAspect.GetRelationAccessor(
+                var iRelOccurrence = Access.DataAspect.GetRelationAccessor(
                     "torneTec_EIF_Datahandler_SWModule_Occurrence",
                     handle);
-                OccInv.Add(OccGenerated, CurrentSWModule);
+                iRelOccurrence.Add(OccGenerated, CurrentSWModule);
             }
             #endregion
 
-            #region AddressMapsGenerator {
+            #region AddressMapsGenerator
             iMessagesProgress.AddMessage(MessagesProgressHandle, StepCounter++,
                 "torneTec.EIF.Importer.System.Progress.TSystem.Import", "Importing memory segments ...");
 
@@ -738,11 +737,11 @@ namespace torneTec.EIF.Importer.System
                 XmlNodeList nodeCollection = xDoc.SelectNodes("//torneTec/EIF/Actions");
                 if (0 < nodeCollection.Count)
                 {
-                    var ActionsGeneratedOpt = iGenAction.GenerateMultiple(0, nodeCollection);
-                    if (ActionsGeneratedOpt.Any())
+                    var ActionsGenerated = iGenAction.GenerateMultiple(0, nodeCollection);
+                    if (ActionsGenerated.Any())
                     {
                         var CurrentSWModule = handle.Get<IObjectBase>();
-                        iRelAction.Add(ActionsGeneratedOpt, CurrentSWModule);
+                        iRelAction.Add(ActionsGenerated, CurrentSWModule);
                     }
                 }
             }
