@@ -89,11 +89,6 @@ namespace torneTec.EIF.Importer.System
                 // check if TSystem exists --> import TSystem from XML file
                 if (0 < xNodes.Count)
                 {
-                    if (handle.Get<IFMessages>() == null)
-                    {
-                        IFMessages defaultMessages = new torneTec.EIF.Messages.Definitions.Interfaces.IFMessagesDefault();
-                    }
-
                     // get interface with IFMessagesProgress to be able to add messages concerning the progress
                     IFMessagesProgress iMessagesProgress = (handle.Get<IFMessagesProgress>() ??
                                                             new torneTec.EIF.Messages.Definitions.Interfaces.IFMessagesProgressDefault());
